@@ -106,9 +106,10 @@ namespace D0_MusicManager
             catch
             {
                 MessageBox.Show("Could not load configuration. Please set your game path.");
-                // If the dialog is cancelled nothing is written, and the ReadFile below can throw
-                // again with no handler left.
-                SetGamePath();
+                // If the dialog is cancelled nothing is written, so the window opens without a game
+                // path and the next start asks again.
+                if (!SetGamePath())
+                    return;
                 ResolveGamePaths();
                 MakeBackup();
                 // Rereads the file SetGamePath just wrote, so gamePath matches what is saved.
@@ -124,7 +125,7 @@ namespace D0_MusicManager
             Console.WriteLine("Sound Path: " + soundFilePath + "\nTexture Path: " + textureFilePath);
         }
 
-        private void SetGamePath()
+        private bool SetGamePath()
         {
             OpenFileDialog openFileDialog = new OpenFileDialog();
             openFileDialog.Filter = "D0 Executable (InitialD0_DX11_Nu.exe)|InitialD0_DX11_Nu.exe";
@@ -137,7 +138,9 @@ namespace D0_MusicManager
                 data["Config"]["gamePath"] = gamePath;
                 data["Config"]["firstTime"] = "false";
                 parser.WriteFile("Configuration.ini", data, Encoding.GetEncoding("utf-8"));
+                return true;
             }
+            return false;
         }
 
         private void ScanAllMods()
@@ -177,7 +180,7 @@ namespace D0_MusicManager
                 var parser = new FileIniDataParser();
                 IniData iniData = parser.ReadFile(inipath, Encoding.GetEncoding("utf-8"));
                 modEntry.Name = iniData["MusicMod"]["Name"];
-                if (modEntry.Name == "")
+                if (string.IsNullOrEmpty(modEntry.Name))
                     modEntry.Name = new DirectoryInfo(modFolder).Name;
                 modEntry.Author = "By " + iniData["MusicMod"]["Author"];
                 // Always reads 18 slots, Song0 to Song17, adding null for missing keys, so
@@ -262,8 +265,8 @@ namespace D0_MusicManager
                 switch (messageBoxResult)
                 {
                     case MessageBoxResult.Yes:
-                        // The folder and ini are written before copying, so a failed copy leaves a
-                        // folder that ScanMod skips unless AVEX.awb got through.
+                        // The folder and ini are written before copying; a failed copy removes the
+                        // folder again.
                         Directory.CreateDirectory(backupPath);
                         var parser = new FileIniDataParser();
                         IniData data = new IniData();
@@ -278,8 +281,7 @@ namespace D0_MusicManager
                         string file_Star_ACB = "\\ADX_SELECT.acb";
                         string file_Cover = appPath + "\\Resources\\backup_cover.png";
 
-                        // Copies go in order; one failing stops the rest, and only
-                        // DirectoryNotFoundException is caught here.
+                        // Copies go in order; one failing stops the rest.
                         try
                         {
                             //Sound AWB
@@ -296,9 +298,10 @@ namespace D0_MusicManager
                             //Their cover
                             File.Copy(file_Cover, backupPath + "\\music_cover.png", true);
                         }
-                        catch (DirectoryNotFoundException ex)
+                        catch (Exception ex)
                         {
-                            Console.WriteLine("Directory not found: " + ex.Message);
+                            Directory.Delete(backupPath, true);
+                            MessageBox.Show("Could not make the backup. \n" + ex.Message);
                         }
                         break;
                     case MessageBoxResult.No:
@@ -311,8 +314,8 @@ namespace D0_MusicManager
         #region Installing&Songlist
         private void TestButton_Click(object sender, RoutedEventArgs e)
         {
-            // Throws when no mods were found, since index 0 is read unconditionally.
-            TestImage.Source = allMods[0].Cover;
+            if (allMods.Count > 0)
+                TestImage.Source = allMods[0].Cover;
         }
 
         public async void ShowSonglist(int modIndex)
@@ -392,13 +395,9 @@ namespace D0_MusicManager
             }
             catch (Exception ex)
             {
-                // A missing directory is only logged, so the user gets no dialog for that failure.
                 if (ex is DirectoryNotFoundException)
                     Console.WriteLine("Directory not found: " + ex.Message);
-                else
-                {
-                    InstallStatus(false);
-                }
+                InstallStatus(false);
             }
         }
         #endregion Installing&Songlist
