@@ -321,13 +321,13 @@ namespace D0_MusicManager
         public async void ShowSonglist(int modIndex)
         {
             //Instantiate the dialog contents
-            var sampleMessage = new TextBlock()
+            var message = new TextBlock()
             {
                 Text = allMods[modIndex].SongNameText,
                 Margin = new Thickness(20)
             };
             // Requires a DialogHost in the window; MainWindow.xaml wraps its content in one.
-            await MaterialDesignThemes.Wpf.DialogHost.Show(sampleMessage);
+            await MaterialDesignThemes.Wpf.DialogHost.Show(message);
         }
 
         public async void InstallStatus(bool Installed)
@@ -357,17 +357,17 @@ namespace D0_MusicManager
         private void ShowSonglist(object sender, RoutedEventArgs e)
         {
             // Tag holds modIndex via binding, which is boxed as int, so the direct cast works.
-            int knownModIndex = (int)((Button)sender).Tag;
-            this.ShowSonglist(knownModIndex);
+            int modIndex = (int)((Button)sender).Tag;
+            this.ShowSonglist(modIndex);
         }
 
         private void InstallMod(object sender, RoutedEventArgs e)
         {
             //Retrieve the ID.
-            int knownModIndex = (int)((Button)sender).Tag;
-            var getMod = allMods[knownModIndex];
+            int modIndex = (int)((Button)sender).Tag;
+            var mod = allMods[modIndex];
 
-            string musicPath = getMod.Path;
+            string musicPath = mod.Path;
 
             string file_AWB = "\\AVEX.awb";
             string file_ACB = "\\AVEX.acb";
@@ -381,10 +381,10 @@ namespace D0_MusicManager
                 File.Copy(musicPath + file_AWB, soundFilePath + file_AWB, true);
                 File.Copy(musicPath + file_ACB, soundFilePath + file_ACB, true);
                 //Song Name Texture
-                if (getMod.hasTexture)
+                if (mod.hasTexture)
                     File.Copy(musicPath + file_TEX, textureFilePath + file_TEX, true);
                 //Star Select Preview ADX
-                if (getMod.hasPreviews)
+                if (mod.hasPreviews)
                 {
                     File.Copy(musicPath + file_Star_ACB, soundFilePath + file_Star_ACB, true);
                     File.Copy(musicPath + file_Star_AWB, soundFilePath + file_Star_AWB, true);
