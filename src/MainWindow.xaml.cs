@@ -187,19 +187,15 @@ namespace D0_MusicManager
                 // SongNames.Count is always 18.
                 for (int i = 0; i < 18; i++)
                 {
-                    string songNumber = "Song" + i;
-                    var songName = iniData["MusicMod"][songNumber];
-                    modEntry.SongNames.Add(songName);
+                    modEntry.SongNames.Add(iniData["MusicMod"]["Song" + i]);
                 }
 
-                String songlistText = "";
-                songlistText += "Songlist: " + "\n";
-                for (int i = 0; i < modEntry.SongNames.Count(); i++)
+                string songlistText = "Songlist: \n";
+                for (int i = 0; i < modEntry.SongNames.Count; i++)
                 {
                     // Displayed numbering starts at 1 while the ini keys start at 0, so "Song 1"
                     // shows key Song0.
-                    var num = i + 1;
-                    songlistText += "Song " + num + ": ";
+                    songlistText += "Song " + (i + 1) + ": ";
                     songlistText += modEntry.SongNames[i] + "\n";
                 }
                 modEntry.SongNameText = songlistText;
@@ -230,9 +226,8 @@ namespace D0_MusicManager
 
             if (File.Exists(coverPath))
             {
-                Uri uri = new Uri(coverPath);
                 // Loads by absolute file URI; the cover file stays referenced by the image source.
-                modEntry.Cover = new BitmapImage(uri);
+                modEntry.Cover = new BitmapImage(new Uri(coverPath));
             }
             else
             {
